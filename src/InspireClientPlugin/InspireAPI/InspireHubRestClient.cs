@@ -63,7 +63,7 @@ namespace InspireClientPlugin.InspireAPI
         }
 
         // Public 
-        public static async Task<Object> GetStatusAsync(string[] attributes)
+        public static async Task<Object> GetStatusAsync(params string[] attributes)
         {
             var queryAttributes = string.Join(",", attributes);
             var getResponse = await RequestGetAsync(InspireHubConfig.GetEndpoint("/v2/entities/" + UAVStatusId + "?attrs=" + queryAttributes));
@@ -94,7 +94,7 @@ namespace InspireClientPlugin.InspireAPI
             return false;
         }
 
-        public static async Task<Object> GetCommandAsync(string[] attributes)
+        public static async Task<Object> GetCommandAsync(params string[] attributes)
         {
             var queryAttributes = string.Join(",", attributes);
             var getResponse = await RequestGetAsync(InspireHubConfig.GetEndpoint("/v2/entities/" + UAVCommandId + "?attrs=" + queryAttributes));

@@ -95,7 +95,7 @@ namespace InspireClientPlugin.InspireAPI
             }
 
             //Notify that the Tracker has closed the connection
-            if (wss.State == WebSocketState.Closed)
+            if (wss.State == WebSocketState.Closed || wss.State == WebSocketState.CloseReceived)
             {
                 if (OnClose != null)
                 {
