@@ -144,6 +144,13 @@ namespace InspireClient.Tests
             get { return Ui(() => Control<TextBox>("TB_Messages").Text); }
         }
 
+        // the messages added since the box held that many characters (new ones come first)
+        public string MessagesSince(int seen)
+        {
+            string all = Messages;
+            return all.Substring(0, all.Length - seen);
+        }
+
         public string Tasks
         {
             get { return Ui(() => string.Join("|", Control<Panel>("TaskTray").Controls.Cast<Control>().SelectMany(t => t.Controls.OfType<Label>()).Select(l => l.Text))); }
