@@ -156,6 +156,11 @@ namespace InspireClient.Tests
             get { return Ui(() => string.Join("|", Control<Panel>("TaskTray").Controls.Cast<Control>().SelectMany(t => t.Controls.OfType<Label>()).Select(l => l.Text))); }
         }
 
+        public void ClickTask(string button)
+        {
+            Ui(() => Control<Panel>("TaskTray").Controls.Cast<Control>().Single().Controls.OfType<Button>().Single(b => b.Text == button).PerformClick());
+        }
+
         public string[] Markers
         {
             get { return Ui(() => Dock.InspireOverlay.Markers.OfType<GMapMarkerInspireInfo>().Select(m => m.Caption).ToArray()); }
@@ -208,10 +213,13 @@ namespace InspireClient.Tests
                 }
                 if (connected)
                 {
-                    MainView.MavInterface.doARM(armed);
+                    if (armed != MainView.MavInterface.MAV.cs.IsVehicleArmed)
+                        MainView.MavInterface.doARM(armed);
                     MainView.MavInterface.setFlightModeAndValidate(mode);
                 }
             });
+            if (!armed)
+                Thread.Sleep(300); // disarming sends the camera marker to the hub: let it land before the next command
         }
 
         public void AutoConfirm(bool on)
@@ -225,24 +233,36 @@ namespace InspireClient.Tests
 
         public JObject Get(string id)
         {
-            using (WebClient web = HubClient())
-                return JObject.Parse(web.DownloadString("http://127.0.0.1:" + Port + "/v2/entities/" + id));
+            return JObject.Parse(Send("GET", "/v2/entities/" + id, null));
         }
 
         public void Patch(string id, object attributes)
         {
-            using (WebClient web = HubClient())
+            Send("PATCH", "/v2/entities/" + id + "/attrs", JObject.FromObject(attributes).ToString());
+        }
+
+        private string Send(string method, string path, string body)
+        {
+            HttpWebRequest request = WebRequest.CreateHttp("http://127.0.0.1:" + Port + path);
+            request.Method = method;
+            request.KeepAlive = false;
+            request.Headers[HttpRequestHeader.Authorization] = "Bearer " + Token;
+            if (body != null)
             {
-                web.Headers[HttpRequestHeader.ContentType] = "application/json";
-                web.UploadString("http://127.0.0.1:" + Port + "/v2/entities/" + id + "/attrs", "PATCH", JObject.FromObject(attributes).ToString());
+                request.ContentType = "application/json";
+                using (StreamWriter writer = new StreamWriter(request.GetRequestStream()))
+                    writer.Write(body);
             }
+            using (WebResponse response = request.GetResponse())
+            using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+                return reader.ReadToEnd();
         }
 
         // what an operator sends to the drone: all four attributes of its UAVCommand entity
         public void Command(string name, double lng, double lat, double alt, string camera = "NONE", string imageMode = "VISIBLE",
-            float zoom = 0, string recording = "OFF", bool snapshot = false, float[] cameraPosition = null)
+            float zoom = 0, string recording = "OFF", bool snapshot = false, float[] cameraPosition = null, string id = null)
         {
-            Patch(UavCommandId, new
+            Patch(id ?? UavCommandId, new
             {
                 command = new { type = "StructuredValue", value = new { commandName = name, uavPosition = new { type = "Point", coordinates = new[] { lng, lat, alt } } } },
                 cameraCommand = new
@@ -253,13 +273,6 @@ namespace InspireClient.Tests
                 cameraRecording = new { type = "Text", value = recording },
                 doSnapshot = new { type = "Boolean", value = snapshot }
             });
-        }
-
-        private WebClient HubClient()
-        {
-            WebClient web = new WebClient();
-            web.Headers[HttpRequestHeader.Authorization] = "Bearer " + Token;
-            return web;
         }
 
         public void Dispose()
