@@ -15,8 +15,16 @@ namespace DarkUI.Controls
             ForeColor = Color.Gainsboro;
         }
 
-        // DarkUI paints its own button face: the padding does not shrink the text
+        // DarkUI paints its own flat button face: the padding does not shrink the text
         public new Padding Padding { get; set; }
+
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            e.Graphics.Clear(Enabled ? BackColor : Color.FromArgb(60, 63, 65));
+            ControlPaint.DrawBorder(e.Graphics, ClientRectangle, Color.FromArgb(81, 81, 81), ButtonBorderStyle.Solid);
+            TextRenderer.DrawText(e.Graphics, Text, Font, ClientRectangle, Enabled ? ForeColor : Color.Gray,
+                TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
+        }
     }
 
     public class DarkLabel : Label
