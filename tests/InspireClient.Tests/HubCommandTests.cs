@@ -141,13 +141,13 @@ namespace InspireClient.Tests
                 host.Ui(() => Host.Raise(host.Control<CheckBox>("CHB_ZoomByFov"), "OnClick", EventArgs.Empty));
             }
 
-            host.Patch(host.UavCommandId, new { snapshotCommand = new { type = "Boolean", value = true } });
             int seen = host.Messages.Length;
             mark = host.Mark;
-            host.Command("FLY_TO_POI", 14.5171, 46.0671, 70, imageMode: "INFRARED", snapshot: true);
+            host.Command("FLY_TO_POI", 14.5171, 46.0671, 70, camera: "LOOK_TO_GROUND", snapshot: true);
             Host.WaitFor(() => host.MessagesSince(seen).Contains("CAM Snapshot"), "snapshot");
-            Assert.Contains("COMMAND DO_DIGICAM_CONTROL 1 0 0 0 0 0 0", host.Printed(mark));
-            Host.WaitFor(() => !(bool)host.Get(host.UavCommandId)["snapshotCommand"]["value"], "snapshot reset on the hub");
+            Host.WaitFor(() => !(bool)host.Get(host.UavCommandId)["doSnapshot"]["value"], "snapshot reset on the hub");
+            Thread.Sleep(1000);
+            Assert.Single(Regex.Matches(host.Printed(mark), "DO_DIGICAM_CONTROL 1 0 0 0 0 0 0").Cast<Match>());
             host.Command("FLY_TO_POI", 14.5171, 46.0671, 70);
         }
 

@@ -96,7 +96,7 @@ namespace InspireClient.Tests
                 Thread.Sleep(1200); // the worker ends at its next round
             }
             host.Patch(host.UavStatusId, new { media = new { type = "Text", value = "none" } });
-            host.Patch(host.UavCommandId, new { snapshotCommand = new { type = "Boolean", value = true } });
+            host.Patch(host.UavCommandId, new { doSnapshot = new { type = "Boolean", value = true } });
 
             host.StartClient();
             Host.WaitFor(() => host.Get(host.UavStatusId)["media"]["type"].ToString() == "StructuredValue", "media");
@@ -104,7 +104,7 @@ namespace InspireClient.Tests
             Assert.Equal("VIDEOSTREAM", (string)media[0]["type"]);
             Assert.EndsWith("/#/test-session", (string)media[0]["uri"]);
             Assert.Equal("IMAGE", (string)media[1]["type"]);
-            Host.WaitFor(() => !(bool)host.Get(host.UavCommandId)["snapshotCommand"]["value"], "snapshot reset");
+            Host.WaitFor(() => !(bool)host.Get(host.UavCommandId)["doSnapshot"]["value"], "snapshot reset");
         }
 
         [Fact]

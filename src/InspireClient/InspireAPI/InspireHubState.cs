@@ -323,7 +323,7 @@ namespace InspireClientPlugin.InspireAPI
         {
             return await InspireHubRestClient.UpdateCommandAsync(new
             {
-                snapshotCommand = new
+                doSnapshot = new
                 {
                     type = "Boolean",
                     value = false,
