@@ -56,11 +56,7 @@ namespace DarkUI.Docking
 {
     public enum DarkDockArea
     {
-        None,
-        Document,
-        Left,
-        Right,
-        Bottom
+        Right
     }
 
     public class DarkToolWindow : UserControl

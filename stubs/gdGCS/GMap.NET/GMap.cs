@@ -46,7 +46,6 @@ namespace GMap.NET.WindowsForms
 {
     public enum MarkerTooltipMode
     {
-        OnMouseOver,
         Never,
         Always
     }

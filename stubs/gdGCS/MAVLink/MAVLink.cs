@@ -22,7 +22,6 @@ namespace MAVLink
 
     public enum MAV_FRAME : byte
     {
-        GLOBAL = 0,
         GLOBAL_RELATIVE_ALT = 3
     }
 }
