@@ -37,33 +37,31 @@ static double distance_m(double lat1, double lng1, double lat2, double lng2)
     return 2 * 6378137.0 * asin(fmin(1.0, sqrt(a)));
 }
 
+/* does the ray from p toward growing longitude cross the edge u-v */
+static int crosses(const Point *u, const Point *v, const Point *p)
+{
+    return (u->lat > p->lat) != (v->lat > p->lat) &&
+        p->lng < (v->lng - u->lng) * (p->lat - u->lat) / (v->lat - u->lat) + u->lng;
+}
+
 /* is p inside the fence starting at list index `first` (a circle, or the polygon of its id and flag) */
 static int inside_fence(const PointList *fences, int first, const Point *p)
 {
     const Point *f = &fences->items[first];
     if (f->radius > 0)
         return distance_m(f->lat, f->lng, p->lat, p->lng) <= f->radius;
-    int inside = 0, prev = -1;
-    for (int i = 0; i < fences->count; i++)
+    int inside = 0, prev = first;
+    for (int i = first + 1; i < fences->count; i++)
     {
         const Point *v = &fences->items[i];
         if (v->radius > 0 || v->id != f->id || v->inclusion != f->inclusion)
             continue;
-        if (prev < 0)
-        {
-            prev = i;
-            continue;
-        }
-        const Point *u = &fences->items[prev];
-        if ((u->lat > p->lat) != (v->lat > p->lat) &&
-            p->lng < (v->lng - u->lng) * (p->lat - u->lat) / (v->lat - u->lat) + u->lng)
+        if (crosses(&fences->items[prev], v, p))
             inside = !inside;
         prev = i;
     }
     /* closing edge from the last vertex back to the first */
-    const Point *u = &fences->items[prev];
-    if (prev != first && (u->lat > p->lat) != (f->lat > p->lat) &&
-        p->lng < (f->lng - u->lng) * (p->lat - u->lat) / (f->lat - u->lat) + u->lng)
+    if (prev != first && crosses(&fences->items[prev], f, p))
         inside = !inside;
     return inside;
 }
