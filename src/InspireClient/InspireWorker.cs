@@ -33,6 +33,11 @@ namespace InspireClientPlugin
             _inspireBackgroundWorker.WorkerReportsProgress = false;
             _inspireBackgroundWorker.WorkerSupportsCancellation = true;
             _inspireBackgroundWorker.DoWork += doWork;
+            _inspireBackgroundWorker.RunWorkerCompleted += (object sender, RunWorkerCompletedEventArgs e) =>
+            {
+                if (WorkerRunning)
+                    onWorkerStoped(EventArgs.Empty);
+            };
         }
 
 

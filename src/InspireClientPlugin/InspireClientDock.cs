@@ -455,10 +455,12 @@ namespace InspireClientPlugin
 
         void UpdateMessageState(string message)
         {
-            sb.Insert(0, message + "\r\n");
+            lock (sb)
+                sb.Insert(0, message + "\r\n");
             this.Invoke(new MethodInvoker(() =>
             {
-                TB_Messages.Text = sb.ToString();
+                lock (sb)
+                    TB_Messages.Text = sb.ToString();
             }));
         }
 
@@ -766,7 +768,7 @@ namespace InspireClientPlugin
                                         {
                                             UpdateMessageState("PP-mission failed");
                                         }
-                                    });
+                                    }).ContinueWith(t => UpdateMessageState("PP-mission failed"), TaskContinuationOptions.OnlyOnFaulted);
                                 }
                                 catch
                                 {
@@ -777,7 +779,7 @@ namespace InspireClientPlugin
                         }
 
                     float[] homePos = { (float)HomePosition.Lng, (float)HomePosition.Lat,
-                        MainView.MavInterface.MAV.cs.VehicleAltitude };
+                        MainView.MavInterface?.MAV.cs.VehicleAltitude ?? 0 };
 
                     Task.Run(() =>
                     {
@@ -899,7 +901,7 @@ namespace InspireClientPlugin
                                                     {
                                                         UpdateMessageState("Start or End Point in Geofence");
                                                     }
-                                                });
+                                                }).ContinueWith(t => UpdateMessageState("PP-mission failed"), TaskContinuationOptions.OnlyOnFaulted);
                                             }
                                             catch
                                             {
@@ -1233,7 +1235,7 @@ namespace InspireClientPlugin
 
             if (HomePosition.Equals(PointLatLng.Empty))
                 if (MainView.GetInstance().IsConnected)
-                    HomePosition = MainView.MavInterface.MAV.cs.VehicleHomeLatLon;
+                    this.Invoke(new MethodInvoker(() => HomePosition = MainView.MavInterface.MAV.cs.VehicleHomeLatLon));
                 else
                 {
                     UpdateMessageState("Home position was not set!!!");

@@ -62,13 +62,15 @@ namespace InspireClientPlugin.MapItems
 
             int wpmarkerRadiusPixels = m_wprad / 2;
             g.FillEllipse(Brushes.DarkBlue, this.LocalPosition.X - wpmarkerRadiusPixels, this.LocalPosition.Y - wpmarkerRadiusPixels, m_wprad, m_wprad);
-            g.DrawArc(new Pen(m_wpcolor, 2), this.LocalPosition.X - wpmarkerRadiusPixels, this.LocalPosition.Y - wpmarkerRadiusPixels, m_wprad, m_wprad, 0, 360);
+            Pen pen = new Pen(m_wpcolor, 2);
+            g.DrawArc(pen, this.LocalPosition.X - wpmarkerRadiusPixels, this.LocalPosition.Y - wpmarkerRadiusPixels, m_wprad, m_wprad, 0, 360);
             ushort length = (ushort)15;
             wpmarkerRadiusPixels += 15;
-            g.DrawLine(new Pen(m_wpcolor, 2), this.LocalPosition.X - wpmarkerRadiusPixels, this.LocalPosition.Y - wpmarkerRadiusPixels, this.LocalPosition.X - wpmarkerRadiusPixels + length, this.LocalPosition.Y - wpmarkerRadiusPixels + length);
-            g.DrawLine(new Pen(m_wpcolor, 2), this.LocalPosition.X + wpmarkerRadiusPixels, this.LocalPosition.Y - wpmarkerRadiusPixels, this.LocalPosition.X + wpmarkerRadiusPixels - length, this.LocalPosition.Y - wpmarkerRadiusPixels + length);
-            g.DrawLine(new Pen(m_wpcolor, 2), this.LocalPosition.X - wpmarkerRadiusPixels, this.LocalPosition.Y + wpmarkerRadiusPixels, this.LocalPosition.X - wpmarkerRadiusPixels + length, this.LocalPosition.Y + wpmarkerRadiusPixels - length);
-            g.DrawLine(new Pen(m_wpcolor, 2), this.LocalPosition.X + wpmarkerRadiusPixels, this.LocalPosition.Y + wpmarkerRadiusPixels, this.LocalPosition.X + wpmarkerRadiusPixels - length, this.LocalPosition.Y + wpmarkerRadiusPixels - length);
+            g.DrawLine(pen, this.LocalPosition.X - wpmarkerRadiusPixels, this.LocalPosition.Y - wpmarkerRadiusPixels, this.LocalPosition.X - wpmarkerRadiusPixels + length, this.LocalPosition.Y - wpmarkerRadiusPixels + length);
+            g.DrawLine(pen, this.LocalPosition.X + wpmarkerRadiusPixels, this.LocalPosition.Y - wpmarkerRadiusPixels, this.LocalPosition.X + wpmarkerRadiusPixels - length, this.LocalPosition.Y - wpmarkerRadiusPixels + length);
+            g.DrawLine(pen, this.LocalPosition.X - wpmarkerRadiusPixels, this.LocalPosition.Y + wpmarkerRadiusPixels, this.LocalPosition.X - wpmarkerRadiusPixels + length, this.LocalPosition.Y + wpmarkerRadiusPixels - length);
+            g.DrawLine(pen, this.LocalPosition.X + wpmarkerRadiusPixels, this.LocalPosition.Y + wpmarkerRadiusPixels, this.LocalPosition.X + wpmarkerRadiusPixels - length, this.LocalPosition.Y + wpmarkerRadiusPixels - length);
+            pen.Dispose();
 
 
             int x = this.LocalPosition.X - 5;

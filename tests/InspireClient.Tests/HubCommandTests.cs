@@ -165,6 +165,8 @@ namespace InspireClient.Tests
                 lock (raised)
                     raised.Add((e.Command as WsCommand)?.commandName ?? ((WsCameraCommand)e.Command).cameraCommandName);
             };
+            // every message then outgrows the client's receive buffer and arrives in parts
+            host.Patch(host.UavCommandId, new { note = new { type = "Text", value = new string('x', 5000) } });
             client.OpenConnection(InspireHubConfig.GetWebSocketUri());
             Assert.True(opened.Wait(15000), "not opened");
             Thread.Sleep(500); // the first state poll
@@ -177,6 +179,7 @@ namespace InspireClient.Tests
             host.Command("FLY_TO_POI", 14.5184, 46.0684, 70);
             Host.WaitFor(() => { lock (raised) return raised.Count == 4; }, "raised commands");
             client.CloseConnection();
+            host.Patch(host.UavCommandId, new { note = new { type = "Text", value = "" } });
             Assert.Equal(new[] { "STOW", "STOW", "FLY_TO_POI", "NONE" }, raised);
         }
 

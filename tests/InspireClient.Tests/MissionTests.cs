@@ -2,8 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using gdGCS;
 using gdGCS.MissionStorage;
+using GMap.NET;
 using InspireClientPlugin;
 using InspireClientPlugin.Corridors;
 using InspireClientPlugin.InspireAPI.Config;
@@ -162,6 +165,22 @@ namespace InspireClient.Tests
             }
             Assert.Contains("UPLOAD 2 waypoints", host.Printed(mark));
             Assert.Equal("MISSION", MainView.MavInterface.MAV.cs.VehicleFlightMode);
+
+            // without a link interface the hub is still answered: Home at altitude 0
+            host.Vehicle(false);
+            MavLinkInterface link = MainView.MavInterface;
+            MainView.MavInterface = null;
+            try
+            {
+                host.Command("RETURN", 14.5206, 46.0706, 0);
+                Host.WaitFor(() => (string)host.Get(host.UavCommandId)["command"]["value"]["commandName"] == "RETURN_ACC", "RETURN_ACC without a link");
+            }
+            finally
+            {
+                MainView.MavInterface = link;
+                host.Vehicle(true);
+            }
+            Assert.Equal(0, (double)host.Get(host.UavCommandId)["command"]["value"]["uavPosition"]["coordinates"][2]);
         }
 
         [Fact]
@@ -179,6 +198,15 @@ namespace InspireClient.Tests
                 Host.WaitFor(() => host.MessagesSince(seen).Contains("PP-mission failed"), "return refused");
                 host.Command("ALARM", 14.5100, 46.0600, 60);
                 Host.WaitFor(() => host.MessagesSince(seen).Contains("Start or End Point in Geofence"), "alarm refused");
+
+                // planning that throws, here on a geofence file that cannot be read, is reported too
+                File.WriteAllText(Path.Combine(Host.GcsDirectory, "geofence.json"), "[{");
+                seen = host.Messages.Length;
+                host.Command("RETURN", 14.5207, 46.0707, 0);
+                Host.WaitFor(() => host.MessagesSince(seen).Contains("PP-mission failed"), "return failure");
+                seen = host.Messages.Length;
+                host.Command("ALARM", 14.5101, 46.0601, 60);
+                Host.WaitFor(() => host.MessagesSince(seen).Contains("PP-mission failed"), "alarm failure");
             }
             finally
             {
@@ -244,6 +272,25 @@ namespace InspireClient.Tests
             }
             Assert.Equal("MISSION", MainView.MavInterface.MAV.cs.VehicleFlightMode);
             Assert.Equal(LoiterTime(from, new PointLatLngAlt(46.0620, 14.5120, 60), home), (int)Mission[1].p1);
+
+            // with no Home set, the vehicle's home is taken, and shown by labels of the UI thread
+            PropertyInfo homePosition = host.Dock.GetType().GetProperty("HomePosition", BindingFlags.Instance | BindingFlags.NonPublic);
+            host.Ui(() => homePosition.SetValue(host.Dock, PointLatLng.Empty));
+            Control.CheckForIllegalCrossThreadCalls = true;
+            try
+            {
+                host.Vehicle(true, armed: true, mode: "GUIDED");
+                host.Command("ALARM", 14.5130, 46.0630, 60);
+                Host.WaitFor(() => MainView.MavInterface.MAV.cs.VehicleFlightMode == "LOITER", "hold without Home");
+                PointLatLng vehicleHome = MainView.MavInterface.MAV.cs.VehicleHomeLatLon;
+                Assert.Equal(vehicleHome.Lat.ToString("0.0000"), host.Ui(() => host.Control<Label>("LBL_HomeLat").Text));
+                Assert.Equal(vehicleHome.Lat, Mission.Last().lat, 5);
+            }
+            finally
+            {
+                Control.CheckForIllegalCrossThreadCalls = false;
+                host.Ui(() => homePosition.SetValue(host.Dock, (PointLatLng)home));
+            }
         }
 
         [Fact]

@@ -62,6 +62,7 @@ namespace InspireClient.Tests
             Assert.True(InspireHubConfig.LoadFromFile(""));
             Assert.Equal(95, InspireHubConfig.PlannerMaxAGL);
             InspireHubConfig.PlannerMaxAGL = max;
+            Assert.True(InspireHubConfig.SaveToFile(""));
         }
 
         [Fact]

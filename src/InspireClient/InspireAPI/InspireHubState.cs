@@ -86,7 +86,7 @@ namespace InspireClientPlugin.InspireAPI
                     value = new GeoJsonValue()
                     {
                         type = "Point",
-                        coordinates = new float[] { (float)value.Lng, (float)value.Lat, (int)value.Alt }
+                        coordinates = new float[] { (float)value.Lng, (float)value.Lat, (float)value.Alt }
                     }
                 };
             }

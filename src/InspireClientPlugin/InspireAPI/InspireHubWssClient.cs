@@ -59,6 +59,7 @@ namespace InspireClientPlugin.InspireAPI
             }
 
             byte[] receiveBuffer = new byte[4096];
+            System.IO.MemoryStream messageBuffer = new System.IO.MemoryStream();
             if (wss.State == WebSocketState.Open)
             {
                 // Notify that the connection has opened
@@ -75,8 +76,12 @@ namespace InspireClientPlugin.InspireAPI
                 {
                     ArraySegment<byte> bytesReceived = new ArraySegment<byte>(receiveBuffer);
                     WebSocketReceiveResult result = await wss.ReceiveAsync(bytesReceived, cts.Token);
+                    messageBuffer.Write(receiveBuffer, 0, result.Count);
+                    if (!result.EndOfMessage)
+                        continue;
 
-                    var message = Encoding.UTF8.GetString(receiveBuffer, 0, result.Count);
+                    var message = Encoding.UTF8.GetString(messageBuffer.ToArray());
+                    messageBuffer.SetLength(0);
                     if (message.Contains(InspireHubConfig.GetUavId("UAVCommand")))
                     {
                         ParseWssMessage(message);

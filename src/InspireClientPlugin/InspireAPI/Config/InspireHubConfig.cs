@@ -151,7 +151,7 @@ namespace InspireClientPlugin.InspireAPI.Config
                     writer.Close();
                 }
             }
-            return false;
+            return true;
         }
     }
 }
