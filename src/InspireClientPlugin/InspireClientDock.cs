@@ -307,7 +307,8 @@ namespace InspireClientPlugin
 
                 path = System.IO.Path.Combine(path, item.Text);
 
-                corridor.LoadCorridorsFromFile(path);
+                if (!corridor.LoadCorridorsFromFile(path))
+                    UpdateMessageState("Corridor file could not be loaded");
             }
 
             UpdateCorridor();
@@ -633,7 +634,7 @@ namespace InspireClientPlugin
                     {
                         case "POI":
                             if (cameraCommand.cameraPosition != null)
-                                if (cameraCommand.cameraPosition.coordinates.Length > 0)
+                                if (cameraCommand.cameraPosition.coordinates?.Length > 0)
                                 {
                                     PointLatLngAlt targetPointAltitude = cameraCommand.cameraPosition.GetTargetPoint();
                                     CameraMarker = new PointLatLng(targetPointAltitude.Lat, targetPointAltitude.Lng);
@@ -797,7 +798,7 @@ namespace InspireClientPlugin
                     break;
                 case "FLY_TO_POI":
                     if (uavCommand.uavPosition != null)
-                        if (uavCommand.uavPosition.coordinates.Length > 0)
+                        if (uavCommand.uavPosition.coordinates?.Length > 0)
                         {
                             PointLatLngAlt targetPointAltitude = uavCommand.uavPosition.GetTargetPoint();
 
@@ -834,7 +835,7 @@ namespace InspireClientPlugin
                     });
 
                     if (uavCommand.uavPosition != null)
-                        if (uavCommand.uavPosition.coordinates.Length > 0 && alarmStatus.Item1)
+                        if (uavCommand.uavPosition.coordinates?.Length > 0 && alarmStatus.Item1)
                         {
                             PointLatLngAlt targetPointAltitude = uavCommand.uavPosition.GetTargetPoint();
 

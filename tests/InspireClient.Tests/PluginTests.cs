@@ -198,8 +198,8 @@ namespace InspireClient.Tests
             corridor.PushCorridorPointById(3, new PointLatLngAlt(46, 14, 50));
 
             Assert.False(corridor.LoadCorridorsFromFile(Path.Combine(Host.GcsDirectory, "broken.corridor")));
-            Assert.Equal(0, corridor.CorridorsCount);
-            Assert.Throws<IndexOutOfRangeException>(() => corridor.GetCorridorPath(0));
+            Assert.Equal(1, corridor.CorridorsCount);
+            Assert.Throws<IndexOutOfRangeException>(() => corridor.GetCorridorPath(1));
             Assert.Throws<IndexOutOfRangeException>(() => corridor.GetCorridorColor(-1));
         }
 

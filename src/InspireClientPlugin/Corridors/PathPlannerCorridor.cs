@@ -24,10 +24,11 @@ namespace InspireClientPlugin.Corridors
         {
             try
             {
-                Clear();
                 string temp = File.ReadAllText(filename);
                 CorridorPlan savedCorridors = JsonConvert.DeserializeObject<CorridorPlan>(temp);
-                CorridorCollection = new List<Corridor>(savedCorridors.Corridors);
+                List<Corridor> loadedCorridors = new List<Corridor>(savedCorridors.Corridors);
+                Clear();
+                CorridorCollection = loadedCorridors;
                 return true;
             }
             catch

@@ -4,6 +4,7 @@ using Newtonsoft.Json;
 using System;
 using System.Net.WebSockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using static InspireClientPlugin.InspireAPI.InspireHubWssClient;
@@ -17,6 +18,7 @@ namespace InspireClientPlugin.InspireAPI
         private WsCommand _wsCommandState = null;
         private WsCameraCommand _wsCameraCommandState = null;
         private string _wsCameraRecording = null;
+        private readonly object _stateLock = new object();
 
         public class HubNotificationEventArgs : EventArgs
         {
@@ -84,7 +86,8 @@ namespace InspireClientPlugin.InspireAPI
                     messageBuffer.SetLength(0);
                     if (message.Contains(InspireHubConfig.GetUavId("UAVCommand")))
                     {
-                        ParseWssMessage(message);
+                        lock (_stateLock)
+                            ParseWssMessage(message);
                     }
                 }
                 catch
@@ -135,20 +138,29 @@ namespace InspireClientPlugin.InspireAPI
 
             if (json != null)
             {
-                var uavCommand = JsonConvert.DeserializeObject<UAVCommand>(json.ToString().Replace("null", "0"));
-                _wsCommandState.commandName = uavCommand.command.value.commandName;
-                _wsCommandState.uavPosition = uavCommand.command.value.uavPosition;
-                _wsCameraCommandState.cameraCommandName = uavCommand.cameraCommand.value.cameraCommandName;
-                _wsCameraCommandState.cameraImageMode = uavCommand.cameraCommand.value.cameraImageMode;
-                _wsCameraCommandState.cameraPosition = uavCommand.cameraCommand.value.cameraPosition;
-                _wsCameraCommandState.zoomLevel = uavCommand.cameraCommand.value.zoomLevel;
-                _wsCameraRecording = uavCommand.cameraRecording.value;
+                var uavCommand = JsonConvert.DeserializeObject<UAVCommand>(ReplaceNullValues(json.ToString()));
+                lock (_stateLock)
+                {
+                    _wsCommandState.commandName = uavCommand.command.value.commandName;
+                    _wsCommandState.uavPosition = uavCommand.command.value.uavPosition;
+                    _wsCameraCommandState.cameraCommandName = uavCommand.cameraCommand.value.cameraCommandName;
+                    _wsCameraCommandState.cameraImageMode = uavCommand.cameraCommand.value.cameraImageMode;
+                    _wsCameraCommandState.cameraPosition = uavCommand.cameraCommand.value.cameraPosition;
+                    _wsCameraCommandState.zoomLevel = uavCommand.cameraCommand.value.zoomLevel;
+                    _wsCameraRecording = uavCommand.cameraRecording.value;
+                }
             }
+        }
+
+        // JSON null values become 0, text inside strings stays as it is
+        private static string ReplaceNullValues(string json)
+        {
+            return Regex.Replace(json, @"""(?:[^""\\]|\\.)*""|\bnull\b", m => m.Value == "null" ? "0" : m.Value);
         }
 
         private void ParseWssMessage(string message)
         {
-            message = message.Replace("null", "0");
+            message = ReplaceNullValues(message);
             var uavCommand = JsonConvert.DeserializeObject<WsUAVCommand>(message);
             if (uavCommand == null || uavCommand.data.Length == 0)
                 return;

@@ -100,11 +100,11 @@ namespace InspireClientPlugin.InspireAPI.Model
 
         public PointLatLngAlt GetTargetPoint()
         {
-            if (coordinates.Length == 3)
+            if (coordinates?.Length == 3)
             {
                 return new PointLatLngAlt(coordinates[1], coordinates[0], coordinates[2]);
             }
-            else if (coordinates.Length == 2)
+            else if (coordinates?.Length == 2)
             {
                 return new PointLatLngAlt(coordinates[1], coordinates[0], 0);
             }
