@@ -87,7 +87,7 @@ namespace InspireClientPlugin
         private static void pushGeofences(ref PathPlannerWrapper p)
         {
             int inclCnt = 0;
-            int anCnt = 0;
+            int exclCnt = 0;
             bool inclusion = false;
             foreach (GeoFence geoFence in gdGCS.MainView.Mission.GetGeoFences())
             {
@@ -106,7 +106,7 @@ namespace InspireClientPlugin
                     }
                     else
                     {
-                        p.addFence(lat, lng, alt, anCnt, radius, inclusion);
+                        p.addFence(lat, lng, alt, exclCnt, radius, inclusion);
                     }
                 }
                 else if (geoFence.Waypoint.id == (ushort)MAVLink.MAV_CMD.FENCE_POLYGON_VERTEX_INCLUSION || geoFence.Waypoint.id == (ushort)MAVLink.MAV_CMD.FENCE_POLYGON_VERTEX_EXCLUSION)
@@ -124,7 +124,7 @@ namespace InspireClientPlugin
                         }
                         else
                         {
-                            p.addFence(lat, lng, alt, anCnt, -1, inclusion);
+                            p.addFence(lat, lng, alt, exclCnt, -1, inclusion);
                         }
                     }
                 }
@@ -137,7 +137,7 @@ namespace InspireClientPlugin
                 }
                 else
                 {
-                    anCnt++;
+                    exclCnt++;
                 }
 
                 inclusion = false;

@@ -62,8 +62,8 @@ namespace InspireClientPlugin.Corridors
 
             if (CorridorCollection.Any(x => x.ID == id))
             {
-                Corridor tempList = CorridorCollection.Find(x => x.ID == id);
-                tempList.CorridorPoints.Add(corridorPoint);
+                Corridor corridor = CorridorCollection.Find(x => x.ID == id);
+                corridor.CorridorPoints.Add(corridorPoint);
             }
             else
             {
@@ -73,8 +73,8 @@ namespace InspireClientPlugin.Corridors
                     CorridorPoints = new List<PointLatLngAlt>()
                 });
 
-                Corridor tempList = CorridorCollection.Find(x => x.ID == id);
-                tempList.CorridorPoints.Add(corridorPoint);
+                Corridor corridor = CorridorCollection.Find(x => x.ID == id);
+                corridor.CorridorPoints.Add(corridorPoint);
             }
 
             return;

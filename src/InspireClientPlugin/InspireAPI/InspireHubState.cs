@@ -345,21 +345,21 @@ namespace InspireClientPlugin.InspireAPI
         }
         private async Task<bool> SendCommandAcceptedStatusAsync(String value, float[] coordinates)
         {
-            Object roverMissionObj = InspireHubRestClient.GetCommandAsync("command").Result;
+            Object commandObj = InspireHubRestClient.GetCommandAsync("command").Result;
 
-            if (roverMissionObj != null)
+            if (commandObj != null)
             {
-                UAVCommand status = JsonConvert.DeserializeObject<UAVCommand>(roverMissionObj.ToString());
-                status.command.value.commandName = value;
+                UAVCommand uavCommand = JsonConvert.DeserializeObject<UAVCommand>(commandObj.ToString());
+                uavCommand.command.value.commandName = value;
 
                 if (coordinates != null)
                 {
-                    status.command.value.uavPosition.coordinates = coordinates;
+                    uavCommand.command.value.uavPosition.coordinates = coordinates;
                 }
 
                 return await InspireHubRestClient.UpdateCommandAsync(new
                 {
-                    command = status.command
+                    command = uavCommand.command
                 });
             }
             return false;
@@ -372,11 +372,11 @@ namespace InspireClientPlugin.InspireAPI
 
         private async Task<Tuple<bool,String>> GetAlarmStatusAsync()
         {
-            Object roverMissionObj = await InspireHubRestClient.GetStatusAsync("lastAssignedMissionId");
+            Object statusObj = await InspireHubRestClient.GetStatusAsync("lastAssignedMissionId");
 
-            if (roverMissionObj != null)
+            if (statusObj != null)
             {
-                UAVStatus status = JsonConvert.DeserializeObject<UAVStatus>(roverMissionObj.ToString());
+                UAVStatus status = JsonConvert.DeserializeObject<UAVStatus>(statusObj.ToString());
 
                 if (status.lastAssignedMissionId.value == null) // No Mission Yet
                 {
@@ -436,17 +436,17 @@ namespace InspireClientPlugin.InspireAPI
                 return false;
             }
 
-            Object roverMissionObj = InspireHubRestClient.GetCommandAsync("cameraCommand").Result;
+            Object commandObj = InspireHubRestClient.GetCommandAsync("cameraCommand").Result;
 
-            if (roverMissionObj != null)
+            if (commandObj != null)
             {
-                UAVCommand status = JsonConvert.DeserializeObject<UAVCommand>(roverMissionObj.ToString());
+                UAVCommand uavCommand = JsonConvert.DeserializeObject<UAVCommand>(commandObj.ToString());
 
-                status.cameraCommand.value.cameraPosition.coordinates = new float[] { ptc_lon, ptc_lat, ptc_alt };
+                uavCommand.cameraCommand.value.cameraPosition.coordinates = new float[] { ptc_lon, ptc_lat, ptc_alt };
 
                 return await InspireHubRestClient.UpdateCommandAsync(new
                 {
-                    cameraCommand = status.cameraCommand
+                    cameraCommand = uavCommand.cameraCommand
                 });
             }
             return false;

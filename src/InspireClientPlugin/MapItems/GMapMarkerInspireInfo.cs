@@ -44,10 +44,10 @@ namespace InspireClientPlugin.MapItems
             {
                 var textbitmap = new System.Drawing.Bitmap(100, 40, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
 
-                using (Graphics temp = Graphics.FromImage(textbitmap))
+                using (Graphics graphics = Graphics.FromImage(textbitmap))
                 {
-                    temp.MeasureString(caption, textfont);
-                    temp.DrawString(m_caption, textfont, Brushes.White, new PointF(0, 0));
+                    graphics.MeasureString(caption, textfont);
+                    graphics.DrawString(m_caption, textfont, Brushes.White, new PointF(0, 0));
                 }
                 m_fontBitmaps[caption] = textbitmap;
             }
