@@ -703,8 +703,7 @@ namespace InspireClientPlugin
                         }
                     }
 
-                float zoomLevel = cameraCommand.zoomLevel;
-                ChangeCameraZoom((int)zoomLevel);
+                ChangeCameraZoom((int)cameraCommand.zoomLevel);
                 }
 
 
@@ -826,8 +825,7 @@ namespace InspireClientPlugin
                     break;
                 case "ALARM":
                     Tuple<bool, string> alarmStatus = new Tuple<bool, string>(false, string.Empty);
-                    Task tsk = Task.Run(() => { alarmStatus = InspireHubState.Instance.GetAlarmStatus();});
-                    tsk.Wait();
+                    Task.Run(() => { alarmStatus = InspireHubState.Instance.GetAlarmStatus();}).Wait();
 
                     Task.Run(() =>
                     {

@@ -24,8 +24,7 @@ namespace InspireClientPlugin.Corridors
         {
             try
             {
-                string temp = File.ReadAllText(filename);
-                CorridorPlan savedCorridors = JsonConvert.DeserializeObject<CorridorPlan>(temp);
+                CorridorPlan savedCorridors = JsonConvert.DeserializeObject<CorridorPlan>(File.ReadAllText(filename));
                 List<Corridor> loadedCorridors = new List<Corridor>(savedCorridors.Corridors);
                 Clear();
                 CorridorCollection = loadedCorridors;

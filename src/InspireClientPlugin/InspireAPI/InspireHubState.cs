@@ -3,7 +3,6 @@ using InspireClientPlugin.InspireAPI.Model;
 using gdGCS.MissionStorage;
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
 using Utilities;
@@ -51,16 +50,12 @@ namespace InspireClientPlugin.InspireAPI
             EventHandler handler = OnStateUpdate;
             if (handler != null)
                 handler(this, e);
-           
-            new StackTrace().GetFrame(1).GetMethod();
         }
         protected virtual void onStateUpdateFailed(EventArgs e)
         {
             EventHandler handler = OnStateUpdateFailed;
             if (handler != null)
                 handler(this, e);
-            
-            new StackTrace().GetFrame(1).GetMethod();
         }
         #endregion
         public PointLatLngAlt Location
@@ -221,7 +216,7 @@ namespace InspireClientPlugin.InspireAPI
                     if (fence.Waypoint.id == (ushort)MAVLink.MAV_CMD.FENCE_CIRCLE_EXCLUSION ||
                         fence.Waypoint.id == (ushort)MAVLink.MAV_CMD.FENCE_CIRCLE_INCLUSION)
                     {
-                        List<PointLatLngAlt> points = ConvertCircleToPoly(fence.Waypoint.toLatLonAlt(), (float)fence.Waypoint.p1);
+                        List<PointLatLngAlt> points = ConvertCircleToPoly(fence.Waypoint.toLatLonAlt(), fence.Waypoint.p1);
 
                         poly = new float[1, points.Count, 2];
 

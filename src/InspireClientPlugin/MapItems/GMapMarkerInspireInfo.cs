@@ -64,8 +64,8 @@ namespace InspireClientPlugin.MapItems
             g.FillEllipse(Brushes.DarkBlue, this.LocalPosition.X - wpmarkerRadiusPixels, this.LocalPosition.Y - wpmarkerRadiusPixels, m_wprad, m_wprad);
             Pen pen = new Pen(m_wpcolor, 2);
             g.DrawArc(pen, this.LocalPosition.X - wpmarkerRadiusPixels, this.LocalPosition.Y - wpmarkerRadiusPixels, m_wprad, m_wprad, 0, 360);
-            ushort length = (ushort)15;
-            wpmarkerRadiusPixels += 15;
+            ushort length = 15;
+            wpmarkerRadiusPixels += length;
             g.DrawLine(pen, this.LocalPosition.X - wpmarkerRadiusPixels, this.LocalPosition.Y - wpmarkerRadiusPixels, this.LocalPosition.X - wpmarkerRadiusPixels + length, this.LocalPosition.Y - wpmarkerRadiusPixels + length);
             g.DrawLine(pen, this.LocalPosition.X + wpmarkerRadiusPixels, this.LocalPosition.Y - wpmarkerRadiusPixels, this.LocalPosition.X + wpmarkerRadiusPixels - length, this.LocalPosition.Y - wpmarkerRadiusPixels + length);
             g.DrawLine(pen, this.LocalPosition.X - wpmarkerRadiusPixels, this.LocalPosition.Y + wpmarkerRadiusPixels, this.LocalPosition.X - wpmarkerRadiusPixels + length, this.LocalPosition.Y + wpmarkerRadiusPixels - length);
@@ -74,7 +74,7 @@ namespace InspireClientPlugin.MapItems
 
 
             int x = this.LocalPosition.X - 5;
-            int y = this.LocalPosition.Y - (6);
+            int y = this.LocalPosition.Y - 6;
             if (this.m_caption.Length > 1) x -= 2;
             g.DrawImageUnscaled(this.m_fontBitmaps[m_caption], x, y);
         }
